@@ -57,7 +57,8 @@ public static class Host
         return part;
     }
 
-    private static GameObject Body(Item item, Vector3 size)
+    // A grabbable item's body: collider, rigidbody, view, attributes and the equippable part.
+    public static GameObject Body(Item item, Vector3 size)
     {
         GameObject go = Make(item.name);
         go.layer = LayerMask.NameToLayer("PhysGrabObject");
@@ -139,15 +140,19 @@ public sealed class Level
     public ValuableObject[] Valuables;
     public PhysGrabObject Sword, Gun;
 
-    // Unloads the last scene, lets a frame pass without a level, then builds this one and runs its first frame.
+    // Ends the last scene as the game does and lets a frame pass without a level; then builds this one,
+    // spawns and names its items once the inventory is up, and lets its first second pass.
     public static Level Load()
     {
+        if (StatsManager.instance) StatsManager.instance.StuffNeedingResetAtTheEndOfAScene();
         Engine.UnloadScene();
         Engine.Step();
-        if (StatsManager.instance) StatsManager.instance.StuffNeedingResetAtTheEndOfAScene();
         var level = new Level();
         level.Build();
         Engine.Step();
+        level.Sword = Host.Spawn(Host.Sword, new Vector3(-0.6f, 1.3f, 1.2f));
+        level.Gun = Host.Spawn(Host.Gun, new Vector3(1.5f, 1f, 1.5f));
+        Engine.Run(1f);
         return level;
     }
 
@@ -191,8 +196,6 @@ public sealed class Level
         BuildHud();
         Enemy = SpawnEnemy("Grunt", new Vector3(0f, 0f, 2.2f));
         Valuables = new[] { SpawnValuable(new Vector3(-1.5f, 1f, 2f), 1200f), SpawnValuable(new Vector3(3f, 0.5f, -3f), 450f) };
-        Sword = Host.Spawn(Host.Sword, new Vector3(0f, 1.6f, 1.2f));
-        Gun = Host.Spawn(Host.Gun, new Vector3(1.5f, 1f, 1.5f));
     }
 
     private void BuildHud()

@@ -33,6 +33,8 @@ Host.Tap(Key.Q);
 Engine.Run(0.5f);
 Show("press Q (drop)");
 
+// The sword was let go where it was held, so the ping aims past it, at the enemy's legs.
+level.LookAt(level.Enemy.transform.position + Vector3.up * 0.8f);
 Host.Tap(Mouse.current.middleButton);
 Show("middle mouse (ping)");
 

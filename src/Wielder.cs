@@ -148,17 +148,18 @@ internal static class Wielder
             else if (lmb.wasReleasedThisFrame && lmbHeld > 0f)
             {
                 // The swing's power rises with the charge: 1 for a tap, MaxPower when full.
-                WieldNet.Swing(grabber, held, Mathf.Lerp(1f, MaxPower, SwingCharge));
                 Combat.LocalAttack(WieldNet.SwingTime + 0.2f);
+                WieldNet.Swing(grabber, held, Mathf.Lerp(1f, MaxPower, SwingCharge));
                 lmbHeld = 0f;
                 SwingCharge = 0f;
             }
         }
         else if (info.IsGun && lmb.wasPressedThisFrame && Time.time - lastShot >= info.Cooldown)
         {
+            // The attack is marked first: a shot hurts what it hits at once.
             lastShot = Time.time;
-            WieldNet.Shoot(grabber, held);
             Combat.LocalAttack(ShotWindow);
+            WieldNet.Shoot(grabber, held);
         }
 
         if (rmb.isPressed) ThrowChargeLevel = Mathf.Min(1f, ThrowChargeLevel + Time.deltaTime / ThrowChargeTime);
@@ -175,7 +176,7 @@ internal static class Wielder
         Vector3 velocity = aim.forward * Mathf.Lerp(ThrowSpeed, ChargedThrowSpeed, charge);
         Vector3 spin = aim.right * (ThrowSpin * (1f + charge));
         Release(grabber);
-        WieldNet.Throw(grabber, body, velocity, spin, Mathf.Lerp(1f, MaxPower, charge));
         Combat.LocalAttack(ThrowWindow);
+        WieldNet.Throw(grabber, body, velocity, spin, Mathf.Lerp(1f, MaxPower, charge));
     }
 }

@@ -60,6 +60,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject copy = source.CloneTree(map);
             foreach (Component c in map.Values.OfType<Component>()) RemapFields(c, map);
+            copy.name = source.name + "(Clone)";
             if (parent) copy.transform.SetParent(parent, false);
             if (position is { } p) copy.transform.position = p;
             if (rotation is { } r) copy.transform.rotation = r;
