@@ -195,7 +195,7 @@ public sealed class Level
 
         BuildHud();
         Enemy = SpawnEnemy("Grunt", new Vector3(0f, 0f, 2.2f));
-        Valuables = new[] { SpawnValuable(new Vector3(-1.5f, 1f, 2f), 1200f), SpawnValuable(new Vector3(3f, 0.5f, -3f), 450f) };
+        Valuables = new[] { SpawnValuable(new Vector3(-1.5f, 1f, 1f), 1200f), SpawnValuable(new Vector3(3f, 0.5f, -3f), 450f) };
     }
 
     private void BuildHud()
