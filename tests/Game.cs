@@ -28,6 +28,7 @@ internal static class Game
         Directory.CreateDirectory(folder);
         ConfigFile = Path.Combine(folder, Plugin.ModId + ".cfg");
         File.WriteAllText(ConfigFile, "[Quality of Life]\nZoomFov = 90\n\n[Pings]\nKey = P\n\n[Testing]\nTestKeys = true\n");
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(folder, true);
         Console.SetOut(Log);
         Host.LoadPlugin(folder);
     }

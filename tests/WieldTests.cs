@@ -20,11 +20,13 @@ public class WieldTests
         level.LookAt(level.Gun.transform.position);
         Engine.Step();
         Assert.Equal("Handgun <color=#FFFFFF>[<u><b>E</b></u>] Equip</color>", level.ItemInfo.text);
+        ItemToggle toggle = level.Gun.GetComponent<ItemToggle>();
         Host.Tap(Key.E);
         Assert.True(Wielder.Equipped && Wielder.Held == level.Gun);
         Assert.Equal("", level.Gun.GetComponent<ItemAttributes>().promptName);
+        Assert.False(toggle.toggleState);
         Host.Tap(Key.E);
-        Assert.False(level.Gun.GetComponent<ItemToggle>().toggleState);
+        Assert.False(toggle.toggleState);
         Assert.False(level.Gun.GetComponent<ItemBattery>().batteryUIShown);
     }
 
@@ -33,6 +35,8 @@ public class WieldTests
     {
         Level level = Game.Level();
         level.Wield(level.Gun);
+        ItemToggle toggle = level.Gun.GetComponent<ItemToggle>();
+        bool on = toggle.toggleState;
         Keyboard.current[Key.Q].Press();
         Engine.Step();
         Assert.False(Wielder.Equipped);
@@ -44,10 +48,10 @@ public class WieldTests
         Engine.Step();
         Host.Tap(Key.E);
         Assert.True(level.Grabber.grabbed);
-        Assert.False(level.Gun.GetComponent<ItemToggle>().toggleState);
+        Assert.Equal(on, toggle.toggleState);
         Engine.Run(0.3f);
         Host.Tap(Key.E);
-        Assert.True(level.Gun.GetComponent<ItemToggle>().toggleState);
+        Assert.NotEqual(on, toggle.toggleState);
     }
 
     [Fact]
