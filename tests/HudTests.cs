@@ -41,7 +41,7 @@ public class HudTests
     }
 
     [Fact]
-    public void Combat_ResistanceIsCappedAt1_HitsAreAtLeast1_AndFrom50TheyAreBigger()
+    public void Combat_ResistanceLowersTheNumber_WhichIsAtLeast1_AndFrom50Bigger()
     {
         Level level = Game.Level();
         EnemyHealth health = level.Enemy.Health;
