@@ -19,7 +19,7 @@ public enum RunLevel { Menu, Lobby, Shop, Level }
 
 public static class SemiFunc
 {
-    public enum itemType { drone, orb, cart, item_upgrade, player_upgrade, power_crystal, grenade, melee, healthPack, gun, tracker, mine, pocket_cart, tool }
+    public enum itemType { tool, melee, gun, grenade }
 
     public static bool InputDown(InputKey key) => InputManager.instance && InputManager.instance.KeyDown(key);
     public static bool InputHold(InputKey key) => InputManager.instance && InputManager.instance.KeyHold(key);

@@ -62,7 +62,6 @@ namespace REPOLib.Modules
     public static class NetworkingEvents
     {
         public static readonly RaiseEventOptions RaiseAll = new() { Receivers = ReceiverGroup.All };
-        public static readonly RaiseEventOptions RaiseOthers = new() { Receivers = ReceiverGroup.Others };
         public static readonly RaiseEventOptions RaiseMasterClient = new() { Receivers = ReceiverGroup.MasterClient };
     }
 
@@ -72,12 +71,10 @@ namespace REPOLib.Modules
 
         public NetworkedEvent(string name, Action<EventData> eventAction)
         {
-            Name = name;
             EventAction = eventAction;
             EventCode = nextCode++;
         }
 
-        public string Name { get; }
         public byte EventCode { get; }
         public Action<EventData> EventAction { get; }
 

@@ -249,8 +249,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
         public Transform root => parentT ? parentT.root : this;
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
 
         public Vector3 position
         {
@@ -326,7 +324,6 @@ namespace UnityEngine
         // as this frame's.
         public static void Step(float deltaTime = 1f / 60f)
         {
-            Time.frameCount++;
             Time.deltaTime = Time.fixedDeltaTime = deltaTime;
             Time.time += deltaTime;
             Time.unscaledTime += deltaTime;
@@ -362,7 +359,6 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
         public static float deltaTime { get; internal set; } = 1f / 60f;
         public static float fixedDeltaTime { get; internal set; } = 1f / 60f;
-        public static int frameCount { get; internal set; }
     }
 
     public static class Screen

@@ -176,13 +176,11 @@ public class HudTests
         level.LookAt(level.Enemy.CenterTransform.position);
         Engine.Step();
         Assert.True(level.Shows("Grunt  64/100"));
-        level.LookAt(level.Camera.transform.position - Vector3.forward);
+        // The crosshair leaves the enemy, which stays in view.
+        level.LookAt(level.Enemy.CenterTransform.position + new Vector3(1.5f, 0f, 0f));
         Engine.Run(1f);
-        level.LookAt(level.Enemy.CenterTransform.position);
-        Engine.Step();
         Assert.True(level.Shows("Grunt  64/100"));
-        level.LookAt(level.Camera.transform.position - Vector3.forward);
-        Engine.Run(1.6f);
+        Engine.Run(0.6f);
         Assert.False(level.Shows("Grunt  64/100"));
     }
 

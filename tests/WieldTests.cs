@@ -87,6 +87,17 @@ public class WieldTests
     }
 
     [Fact]
+    public void NoAttackWhileAMenuPageIsOpen()
+    {
+        Level level = Game.Level();
+        level.Wield(level.Gun);
+        level.LookAt(level.Enemy.CenterTransform.position);
+        MenuManager.instance.currentMenuPage = Host.Make("Menu Page").Part<MenuPage>();
+        Host.Tap(Lmb);
+        Assert.Equal(100, level.Enemy.Health.healthCurrent);
+    }
+
+    [Fact]
     public void Throw_ChargesWhileHeld_ThenLaunchesTheWeaponSwingingBoosted()
     {
         Level level = Game.Level();
