@@ -12,7 +12,13 @@ internal sealed class Blaster : MonoBehaviour
     public Transform gunMuzzle;
     public float shootCooldown;
     public int shots;
-    private void Shoot() => shots++;
+    public bool jammed;
+
+    private void Shoot()
+    {
+        if (jammed) throw new System.InvalidOperationException("jammed");
+        shots++;
+    }
 }
 
 public class WeaponTests
@@ -39,7 +45,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void ScriptGun_FiresByReflection_NoFasterThanItsClampedCooldown()
+    public void ScriptGun_FiresByReflection_NoFasterThanItsClampedCooldown_AndAFailureIsLogged()
     {
         Level level = Game.Level();
         PhysGrabObject gun = Item(SemiFunc.itemType.gun, typeof(Blaster));
@@ -53,6 +59,12 @@ public class WeaponTests
         Engine.Run(3f);
         Host.Tap(Mouse.current.leftButton);
         Assert.Equal(2, blaster.shots);
+        // A shot that throws is logged, and the gun stays wielded.
+        blaster.jammed = true;
+        Engine.Run(3f);
+        Host.Tap(Mouse.current.leftButton);
+        Assert.Contains("Couldn't fire Blaster: jammed", Game.Log.ToString());
+        Assert.True(Wielder.Equipped);
     }
 
     [Fact]

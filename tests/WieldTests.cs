@@ -84,17 +84,11 @@ public class WieldTests
         Host.Tap(Lmb);
         Assert.Equal(75, level.Enemy.Health.healthCurrent);
         Assert.Equal("1", level.Stat("Your hits"));
-    }
-
-    [Fact]
-    public void NoAttackWhileAMenuPageIsOpen()
-    {
-        Level level = Game.Level();
-        level.Wield(level.Gun);
-        level.LookAt(level.Enemy.CenterTransform.position);
+        // Not while a menu page is open.
         MenuManager.instance.currentMenuPage = Host.Make("Menu Page").Part<MenuPage>();
+        Engine.Run(0.3f);
         Host.Tap(Lmb);
-        Assert.Equal(100, level.Enemy.Health.healthCurrent);
+        Assert.Equal(75, level.Enemy.Health.healthCurrent);
     }
 
     [Fact]
