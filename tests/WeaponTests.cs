@@ -53,6 +53,8 @@ public class WeaponTests
         blaster.shootCooldown = 10f;
         Assert.Equal(3f, Weapons.Get(gun).Cooldown);
         level.Wield(gun);
+        // Past the cooldown of any earlier shot.
+        Engine.Run(3f);
         Host.Tap(Mouse.current.leftButton);
         Host.Tap(Mouse.current.leftButton);
         Assert.Equal(1, blaster.shots);
