@@ -6,10 +6,10 @@ using Xunit;
 
 namespace Tests;
 
-// A mod's gun: a behaviour with a muzzle and a parameterless Shoot.
+// A mod's gun: a behaviour with a muzzle and a parameterless Shoot; the muzzle's shape is what counts.
 internal sealed class Blaster : MonoBehaviour
 {
-    public Transform gunMuzzle;
+    public Transform gunMuzzle = null;
     public float shootCooldown;
     public int shots;
     public bool jammed;
