@@ -57,8 +57,8 @@ internal static class Wielder
     /// </summary>
     internal static void Equip(PhysGrabObject obj)
     {
+        Forget();
         held = obj;
-        ResetCharge();
     }
 
     /// <summary>
@@ -66,7 +66,7 @@ internal static class Wielder
     /// </summary>
     internal static void Release(PhysGrabber grabber)
     {
-        LastReleased = Equipped ? held : grabber.grabbedPhysGrabObject;
+        LastReleased = grabber.grabbedPhysGrabObject;
         LastReleaseTime = Time.time;
         Unequip(grabber);
     }
@@ -77,6 +77,11 @@ internal static class Wielder
     internal static void Unequip(PhysGrabber grabber)
     {
         grabber.ReleaseObject();
+        Forget();
+    }
+
+    private static void Forget()
+    {
         held = null;
         ResetCharge();
     }
@@ -94,10 +99,7 @@ internal static class Wielder
         // otherwise the grab is renewed.
         ItemEquippable equippable = held ? held.GetComponent<ItemEquippable>() : null;
         if (!held || !grabber.grabbed || grabber.grabbedPhysGrabObject != held || (equippable && equippable.isEquipped))
-        {
-            held = null;
-            ResetCharge();
-        }
+            Forget();
         else grabber.OverrideGrab(held, GrabHold);
 
         AutoEquip(grabber);
