@@ -22,6 +22,7 @@ Engine.Step();
 Show("look at the sword");
 
 Host.Tap(Key.E);
+Engine.Run(0.3f);
 Show("press E (Interact)");
 
 level.LookAt(level.Enemy.CenterTransform.position);
