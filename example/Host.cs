@@ -114,14 +114,6 @@ public static class Host
         button.Release();
         Engine.Step();
     }
-
-    public static void Hold(UnityEngine.InputSystem.Controls.ButtonControl button, float seconds)
-    {
-        button.Press();
-        Engine.Run(seconds);
-        button.Release();
-        Engine.Step();
-    }
 }
 
 // A small level: the local player with camera, grabber, health, stamina and inventory; the game's HUD

@@ -55,6 +55,15 @@ internal static class Game
         return value;
     }
 
+    // Holds the button down for the given time, then lets go for a frame.
+    internal static void Hold(ButtonControl button, float seconds)
+    {
+        button.Press();
+        Engine.Run(seconds);
+        button.Release();
+        Engine.Step();
+    }
+
     internal static bool Shows(this Level level, string text) => level.HudTexts().Contains(text);
 
     // The label that follows another on the HUD, as a stat's value follows its name.

@@ -86,8 +86,8 @@ public class WeaponTests
         level.Wield(level.Sword);
         level.LookAt(level.Enemy.CenterTransform.position);
         // Held 0.3 s, each swing is charged a sixth: 20 becomes 22.
-        Host.Hold(Mouse.current.leftButton, 0.3f);
-        Host.Hold(Mouse.current.leftButton, 0.3f);
+        Game.Hold(Mouse.current.leftButton, 0.3f);
+        Game.Hold(Mouse.current.leftButton, 0.3f);
         Engine.Step();
         Assert.Equal(100 - 22 - 22, level.Enemy.Health.healthCurrent);
         Engine.Run(0.6f);
