@@ -327,10 +327,12 @@ namespace UnityEngine
             Time.deltaTime = Time.fixedDeltaTime = deltaTime;
             Time.time += deltaTime;
             Time.unscaledTime += deltaTime;
-            foreach (MonoBehaviour mb in Live())
-                if (!mb.started) { mb.started = true; Send(mb, "Start"); }
+            List<MonoBehaviour> live = objects.Where(g => g && g.activeInHierarchy)
+                .SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+            foreach (MonoBehaviour mb in live)
+                if (mb && !mb.started && mb.isActiveAndEnabled) { mb.started = true; Send(mb, "Start"); }
             foreach (string message in new[] { "FixedUpdate", "Update", "LateUpdate" })
-                foreach (MonoBehaviour mb in Live())
+                foreach (MonoBehaviour mb in live)
                     if (mb && mb.started && mb.isActiveAndEnabled) Send(mb, message);
             InputSystem.Keyboard.current.EndFrame();
             InputSystem.Mouse.current.EndFrame();
@@ -347,10 +349,6 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToArray())
                 if (g && !g.transform.parent && !g.persistent) Object.Destroy(g);
         }
-
-        private static List<MonoBehaviour> Live() =>
-            objects.Where(g => g && g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>())
-                .Where(mb => mb && mb.isActiveAndEnabled).ToList();
     }
 
     public static class Time
