@@ -70,19 +70,20 @@ public class EnemyHealth : MonoBehaviour
         enemy = GetComponent<Enemy>();
     }
 
+    // The death follows the hurt once it has been dealt, as its own call.
     public void Hurt(int damage, Vector3 hurtDirection)
     {
-        if (!dead && damage > 0) HurtRPC(damage, hurtDirection);
+        if (dead || damage <= 0) return;
+        HurtRPC(damage, hurtDirection);
+        if (healthCurrent == 0) DeathRPC();
     }
 
-    // The damage, less the enemy's resistance, comes off its health; at 0 it dies.
+    // The damage, less the enemy's resistance, comes off its health, down to 0.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void HurtRPC(int _damage, Vector3 _hurtDirection)
     {
         healthCurrent -= Mathf.Max(1, (int)(_damage * (1f - Mathf.Min(damageResistance, 1f))));
-        if (healthCurrent > 0) return;
-        healthCurrent = 0;
-        DeathRPC();
+        if (healthCurrent < 0) healthCurrent = 0;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -28,6 +28,15 @@ namespace Photon.Pun
             set { views.Remove(id); id = value; views[id] = this; }
         }
 
+        // A copy of a view (an instantiated prefab) gets an ID of its own when it awakes, from a range past
+        // the scene's views, as Photon gives every networked instance its own.
+        private static int lastInstanceId = 1000;
+
+        private void Awake()
+        {
+            if (Find(id) != this) ViewID = ++lastInstanceId;
+        }
+
         public static PhotonView Find(int viewID) => views.TryGetValue(viewID, out PhotonView v) && v ? v : null;
     }
 }

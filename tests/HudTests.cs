@@ -12,8 +12,8 @@ namespace Tests;
 public class HudTests
 {
     // The hit marker: four bars on the diagonals around the crosshair.
-    private static int Markers(Level level) =>
-        level.Images().Count(i => Math.Abs(i.rectTransform.localEulerAngles.z % 90f - 45f) < 0.5f);
+    private static Image[] Markers(Level level) =>
+        level.Images().Where(i => Math.Abs(i.rectTransform.localEulerAngles.z % 90f - 45f) < 0.5f).ToArray();
 
     private static void SwingAt(Level level, Enemy enemy)
     {
@@ -29,15 +29,17 @@ public class HudTests
         Level level = Game.Level();
         SwingAt(level, level.Enemy);
         Assert.True(level.Shows("20"));
-        Assert.Equal(4, Markers(level));
+        Assert.Equal(4, Markers(level).Length);
         Engine.Run(1f);
         level.Enemy.Health.Hurt(60, Vector3.zero);
         Engine.Step();
         Assert.True(level.Shows("60"));
-        Assert.Equal(0, Markers(level));
-        level.Enemy.Health.Hurt(60, Vector3.zero);
+        Assert.Empty(Markers(level));
+        // Your own swing kills: the marker is the red kill marker, not the plain white one.
+        Host.Tap(Mouse.current.leftButton);
         Engine.Step();
         Assert.True(level.Shows("KILL"));
+        Assert.All(Markers(level), i => Assert.Equal(0.2f, i.color.g, 3));
     }
 
     [Fact]

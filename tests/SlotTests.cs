@@ -87,12 +87,15 @@ public class SlotTests
         try
         {
             Assert.False(Host.Spawn(Host.Sword, Vector3.one).GetComponent<ItemEquippable>().isEquipped);
+            // As the host in a room, the spawned weapon is found by its own view and goes into the slot.
+            PhotonNetwork.IsMasterClient = true;
+            PhysGrabObject sword = Host.Spawn(Host.Sword, Vector3.one);
+            Assert.Same(sword.GetComponent<ItemEquippable>(), WeaponSpot.CurrentItem);
         }
         finally
         {
-            PhotonNetwork.InRoom = false;
+            PhotonNetwork.InRoom = PhotonNetwork.IsMasterClient = false;
         }
-        Assert.True(Host.Spawn(Host.Sword, Vector3.one).GetComponent<ItemEquippable>().isEquipped);
     }
 
     [Fact]

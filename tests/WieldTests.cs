@@ -1,5 +1,6 @@
 using System.Linq;
 using Example;
+using Photon.Pun;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
@@ -89,6 +90,18 @@ public class WieldTests
         Engine.Run(0.3f);
         Host.Tap(Lmb);
         Assert.Equal(75, level.Enemy.Health.healthCurrent);
+        // In a room as the master client, the shot comes through the event and fires the gun in hand.
+        MenuManager.instance.currentMenuPage = null;
+        PhotonNetwork.InRoom = PhotonNetwork.IsMasterClient = true;
+        try
+        {
+            Host.Tap(Lmb);
+        }
+        finally
+        {
+            PhotonNetwork.InRoom = PhotonNetwork.IsMasterClient = false;
+        }
+        Assert.Equal(50, level.Enemy.Health.healthCurrent);
     }
 
     [Fact]
