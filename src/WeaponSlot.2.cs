@@ -170,7 +170,7 @@ internal static class WeaponSlot
             SlotKey(grabber, spot);
         }
 
-        if (hovered && SemiFunc.InputDown(InputKey.Grab))
+        if (hovered && SemiFunc.InputDown(InputKey.Interact))
         {
             Pickup(grabber, spot, hovered);
             // Returns so the drop key can't release the weapon just picked up in the same frame.
