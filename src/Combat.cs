@@ -62,7 +62,7 @@ internal sealed class Combat : MonoBehaviour, IHudDrawer
         if (!WieldConfig.DamageNumbers.Value) return;
         // A hit of 50 or more uses the big colour and is drawn at 1.3 times the size.
         AddPopup(at, damage.ToString(), damage >= 50 ? BigDamageColor : DamageColor,
-            NumberLife, damage >= 50 ? KillLife : 1f);
+            NumberLife, damage >= 50 ? 1.3f : 1f);
         if (mine) Marker(false);
     }
 

@@ -465,9 +465,8 @@ internal sealed class Pings : MonoBehaviour, IHudDrawer
                   || screen.y < view.yMin + margin || screen.y > view.yMax - margin;
 
         float iconSize = 22f * scale;
-        // Starts 1.72 times bigger at age 0 and shrinks to normal size by age 0.6, reusing the
-        // EnemyAimRadius value as the time.
-        float settle = 1f + Mathf.Max(0f, EnemyAimRadius - age) * 1.2f;   // the rings settle down onto things
+        // Starts 1.72 times bigger at age 0 and shrinks to normal size by age 0.6.
+        float settle = 1f + Mathf.Max(0f, 0.6f - age) * 1.2f;   // the rings settle down onto things
 
         if (edge)
         {

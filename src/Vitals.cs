@@ -34,8 +34,8 @@ internal sealed class Vitals : MonoBehaviour, IHudDrawer
         var pc = PlayerController.instance;
         // The 0.5 margin keeps the bar hidden while energy is at or just under full.
         bool tired = pc && pc.EnergyStart > 0 && pc.EnergyCurrent < pc.EnergyStart - 0.5f;
-        // Fades in at 6 per second (about 0.17 s) and out at LookLinger per second (about 0.67 s).
-        staminaFade = Mathf.MoveTowards(staminaFade, tired ? 1f : 0f, Time.deltaTime * (tired ? 6f : LookLinger));
+        // Fades in at 6 per second (about 0.17 s) and out at 1.5 per second (about 0.67 s).
+        staminaFade = Mathf.MoveTowards(staminaFade, tired ? 1f : 0f, Time.deltaTime * (tired ? 6f : 1.5f));
         if (!WieldConfig.EnemyHealthBars.Value) return;
 
         var enemy = LookedAtEnemy();
