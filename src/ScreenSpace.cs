@@ -25,9 +25,9 @@ namespace WeaponWieldMod
         // texture); without one it falls back to the whole screen.
         internal static Rect GameView()
         {
-            Rect letterbox = new Rect(0f, 0f, Screen.width, Screen.height);
+            Rect fullScreen = new Rect(0f, 0f, Screen.width, Screen.height);
             RenderTextureMain main = RenderTextureMain.instance;
-            if(!main) return letterbox;
+            if(!main) return fullScreen;
             RectTransform target = gameViewRect;
             // While nothing is cached, the lookup re-runs at most once every 2 seconds of unscaled
             // time. This keeps FindObjectsOfType out of the per-frame path and still works while
@@ -47,7 +47,7 @@ namespace WeaponWieldMod
                 gameViewRect = target;
             }
 
-            if(!target) return letterbox;
+            if(!target) return fullScreen;
 
             Canvas canvas = target.GetComponentInParent<Canvas>();
             // Overlay canvases put their world corners in screen pixels already, so the camera
@@ -62,7 +62,7 @@ namespace WeaponWieldMod
             Vector2 max = RectTransformUtility.WorldToScreenPoint(camera, corners[2]);
             // A rect under 10 px on either axis is treated as not found, and the full screen is
             // used.
-            if(max.x - min.x < 10f || max.y - min.y < 10f) return letterbox;
+            if(max.x - min.x < 10f || max.y - min.y < 10f) return fullScreen;
             // Flips y into GUI space, which grows downward. With a 1080 screen and max.y 1000, the
             // top edge is 80.
             return new Rect(min.x, Screen.height - max.y, max.x - min.x,

@@ -242,15 +242,15 @@ namespace WeaponWieldMod
         {
             if(!WieldConfig.ValuePeek.Value || !ItemInfoUI.instance) return;
             if(!LevelGenerator.Instance || !LevelGenerator.Instance.Generated) return;
-            PhysGrabber held = PhysGrabber.instance;
+            PhysGrabber grabber = PhysGrabber.instance;
             PlayerAvatar me = PlayerAvatar.instance;
-            if(!held || !me || !me.localCamera || me.deadSet || me.isDisabled) return;
+            if(!grabber || !me || !me.localCamera || me.deadSet || me.isDisabled) return;
             // No peek while holding something, while a weapon is equipped, or while a menu is
             // open.
-            if(held.grabbed || Wielder.Equipped || ScreenSpace.HudHidden()) return;
+            if(grabber.grabbed || Wielder.Equipped || ScreenSpace.HudHidden()) return;
             Transform cam = me.localCamera.GetOverrideTransform();
             RaycastHit[] hits = Physics.RaycastAll(cam.position, cam.forward,
-                held.grabRange, held.mask, QueryTriggerInteraction.Ignore);
+                grabber.grabRange, grabber.mask, QueryTriggerInteraction.Ignore);
             // RaycastAll returns hits unordered, so they are sorted nearest first.
             foreach(RaycastHit hit in hits.OrderBy(h => h.distance))
             {

@@ -53,12 +53,12 @@ internal static class WeaponSlot
         spot.inventorySpotIndex = Index;
 
         // Records the average x of the original spots before the layout is rebuilt.
-        float widened = spots.Average(s => s.transform.localPosition.x);
+        float centerX = spots.Average(s => s.transform.localPosition.x);
 
         ui.slotCenterX = 0f;
         ui.itemWidth = 0;
         ui.LayoutSetup();
-        ui.slotCenterX = widened;
+        ui.slotCenterX = centerX;
         // Puts the weapon spot first on screen. Relabelling 1..4 gives the weapon key 1 and moves
         // native slots to 2..4, matching RemappedKey.
         int[] toNative = { 3, 0, 1, 2 };

@@ -53,18 +53,18 @@ internal static class Weapons
     private static void Prune()
     {
         var gone = new List<PhysGrabObject>();
-        foreach (var held in known.Keys)
+        foreach (var obj in known.Keys)
         {
             // Destroyed objects remain as keys but compare false under Unity's null check.
-            if (!held)
+            if (!obj)
             {
-                gone.Add(held);
+                gone.Add(obj);
             }
         }
 
-        foreach (var held in gone)
+        foreach (var obj in gone)
         {
-            known.Remove(held);
+            known.Remove(obj);
         }
 
         if (known.Count > 400) known.Clear();
