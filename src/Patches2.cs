@@ -98,7 +98,7 @@ internal static class InventoryUIAwakePatch
             // the inventory UI still loads.
             WeaponSlot.BuildUI(__instance);
         }
-        catch (System.Exception e)
+        catch (Exception e)
         {
             Plugin.Log.LogError("Couldn't add the weapon slot: " + e);
         }
@@ -222,7 +222,7 @@ internal static class SceneResetPatch
 }
 
 // The truck's item volumes were repopulated: clear the weapon slot as well.
-[HarmonyPatch(typeof(PunManager), nameof(PunManager.TruckPopulateItemVolumes), new[] { typeof(System.Collections.Generic.List<PunManager.ItemSpawn>) })]
+[HarmonyPatch(typeof(PunManager), nameof(PunManager.TruckPopulateItemVolumes), new[] { typeof(List<PunManager.ItemSpawn>) })]
 internal static class TruckPopulatePatch
 {
     [HarmonyPostfix]

@@ -16,9 +16,9 @@ internal sealed class Pings : MonoBehaviour, IHudDrawer
 {
     Texture2D ring, dot, arrow; static Texture2D mapDot; GUIStyle labelStyle, nameStyle;
     static readonly Dictionary<int, Ping> active = new Dictionary<int, Ping>();
-    static REPOLib.Modules.NetworkedEvent pingEvent;
+    static NetworkedEvent pingEvent;
     static Component localTarget;
-    internal static void Init() => pingEvent = new REPOLib.Modules.NetworkedEvent("WeaponWield Ping", OnPingEvent);
+    internal static void Init() => pingEvent = new NetworkedEvent("WeaponWield Ping", OnPingEvent);
 
     internal enum Kind : byte { Location, Enemy, Valuable, Item }
 
@@ -184,7 +184,7 @@ internal sealed class Pings : MonoBehaviour, IHudDrawer
         out int targetId, out Component target)
     {
         kind = Kind.Location; point = Vector3.zero; targetId = -1; target = null;
-        int obstruct = (int)SemiFunc.LayerMaskGetVisionObstruct();
+        int obstruct = SemiFunc.LayerMaskGetVisionObstruct();
         int pings = LayerMask.GetMask("Enemy", "PhysGrabObject");
 
         Vector3 o = cam.position;
