@@ -90,7 +90,7 @@ internal sealed class LevelStats : MonoBehaviour, IHudDrawer
             ScreenSpace.Shadowed(line, values[i], row, bad ? Bad : Text);
         }
 
-        // The shared styles are put back to centred, presumably so later users of the same style
+        // The shared styles are put back to centred, so later users of the same style
         // objects aren't left with this panel's alignment.
         row.alignment = TextAnchor.MiddleCenter;
         title.alignment = TextAnchor.MiddleCenter;
